@@ -1,0 +1,4 @@
+public static class GlobalData {
+    //the level chosen in the level list
+    public static int selectedLevel = 1;
+}
