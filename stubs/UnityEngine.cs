@@ -397,7 +397,6 @@ public class Sprite : Object {
 public class AsyncOperation {
     public float progress;
     public bool allowSceneActivation = true;
-    public bool isDone;
     internal string scene;
 }
 
@@ -437,7 +436,6 @@ public static class SceneManager {
         loading.progress = Math.Min(0.9f, loading.progress + 0.3f);
         if (loading.allowSceneActivation && loading.progress >= 0.9f) {
             loading.progress = 1;
-            loading.isDone = true;
             foreach (var g in Engine.objects.Where(g => !g.keepOnLoad).ToArray()) {
                 Object.Destroy(g);
             }

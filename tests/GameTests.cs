@@ -101,6 +101,8 @@ public class GameTests {
         combo.transform.position = new Vector3(-2.5f, 0, 0);
         s.manager.getPerfectTextPos(combo);
         Assert.Equal(-2.025f, combo.transform.position.x, 0.001f);
+        s.run("wait 1");
+        Assert.DoesNotContain(combo, GameObject.FindGameObjectsWithTag("Untagged"));
     }
 
     [Fact]
@@ -113,6 +115,8 @@ public class GameTests {
         Assert.Equal(0, s.manager.lifes);
         Assert.True(s.manager.gameover.activeInHierarchy && s.manager.freeLive.activeInHierarchy);
         Assert.Equal(-1, s.manager.spawnManager.zombiesTillNextSpawn);
+        s.run("wait 7");
+        Assert.Equal(2, zombies);
         s.run("restartClicked");
         s.manager.handleDeathWithDelay(0.5f);
         s.run("wait 0.6");
