@@ -9,7 +9,6 @@ public class EZ_PoolManager {
 
     public static Transform Spawn(Transform prefab, Vector3 position, Quaternion rotation) {
         var g = prefab.gameObject.copy();
-        g.transform.parent = null;
         g.transform.position = position;
         g.SetActive(true);
         return g.transform;

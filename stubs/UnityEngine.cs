@@ -50,6 +50,7 @@ public static class Engine {
         objects.Clear();
         Time.timeScale = 1;
         SceneManager.activated = null;
+        SceneManager.loading = null;
     }
 
     public static void frame(float seconds) {
@@ -114,11 +115,9 @@ public class GameObject : Object {
         return c;
     }
 
-    // a copy with copies of its components, as Instantiate makes
+    // a copy with copies of its components, as Instantiate makes; the copied transform replaces the new one, without a parent
     internal GameObject copy() {
         var g = new GameObject(name) { tag = tag };
-        g.components.Clear();
-        g.transform = null;
         foreach (var c in components) {
             var clone = (Component)c.copyFields();
             if (clone is MonoBehaviour b) {
@@ -421,7 +420,7 @@ public static class Social {
 namespace UnityEngine.SceneManagement {
 
 public static class SceneManager {
-    static AsyncOperation loading;
+    internal static AsyncOperation loading;
     // the stand-in's own: the scene that was activated, which ends this screen
     public static string activated;
 
