@@ -469,26 +469,26 @@ public class GameManager : MonoBehaviour {
         float height = 2f * cam.orthographicSize;
         float width = height * cam.aspect;
 
-        var sprites = g.GetComponent<Renderer>().bounds.size.x;
+        var textWidth = g.GetComponent<Renderer>().bounds.size.x;
 
         if (g.transform.position.x < 0)
         {
-            float minMaxX = (g.transform.position.x - sprites);
-            var worldWidth = width / 2;
-            var maxRight = (worldWidth - Mathf.Abs(minMaxX));
-            if (maxRight < 0)
+            float edgeX = g.transform.position.x - textWidth;
+            var halfWidth = width / 2;
+            var roomToEdge = halfWidth - Mathf.Abs(edgeX);
+            if (roomToEdge < 0)
             {
-                g.transform.position = new Vector3(g.transform.position.x + Mathf.Abs(maxRight / 2.5f), g.transform.position.y, g.transform.position.z);
+                g.transform.position = new Vector3(g.transform.position.x + Mathf.Abs(roomToEdge / 2.5f), g.transform.position.y, g.transform.position.z);
             }
         }
         else
         {
-            float minMaxX = (g.transform.position.x + sprites);
-            var worldWidth = width / 2;
-            var maxRight = (worldWidth - Mathf.Abs(minMaxX));
-            if (maxRight < 0)
+            float edgeX = g.transform.position.x + textWidth;
+            var halfWidth = width / 2;
+            var roomToEdge = halfWidth - Mathf.Abs(edgeX);
+            if (roomToEdge < 0)
             {
-                g.transform.position = new Vector3(g.transform.position.x - Mathf.Abs(maxRight / 2.5f), g.transform.position.y, g.transform.position.z);
+                g.transform.position = new Vector3(g.transform.position.x - Mathf.Abs(roomToEdge / 2.5f), g.transform.position.y, g.transform.position.z);
             }
 
         }
