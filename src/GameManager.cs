@@ -606,10 +606,10 @@ public class GameManager : MonoBehaviour {
     }
 
     public void mineDragged(Vector2 pos) {
-        Vector3 worldPos = new Vector3(0, 0, 0);
+        Vector3 worldPos;
         RectTransformUtility.ScreenPointToWorldPointInRectangle(mainCanvas.GetComponent<RectTransform>(), pos, Camera.main, out worldPos);
         Vector3 spawnVec = new Vector3(0, worldPos.y, 1);
-        Transform t = EZ_PoolManager.Spawn(minePrefab, spawnVec, Quaternion.identity);
+        EZ_PoolManager.Spawn(minePrefab, spawnVec, Quaternion.identity);
 
         int mines = PlayerPrefs.GetInt("mines", Constants.defaultMines);
         mines -= 1;
@@ -638,10 +638,10 @@ public class GameManager : MonoBehaviour {
     }
 
     public void bombDragged(Vector2 pos) {
-        Vector3 worldPos = new Vector3(0, 0, 0);
+        Vector3 worldPos;
         RectTransformUtility.ScreenPointToWorldPointInRectangle(mainCanvas.GetComponent<RectTransform>(), pos, Camera.main, out worldPos);
         Vector3 spawnVec = new Vector3(worldPos.x, worldPos.y, 1);
-        Transform t = EZ_PoolManager.Spawn(bombPrefab, spawnVec, Quaternion.identity);
+        EZ_PoolManager.Spawn(bombPrefab, spawnVec, Quaternion.identity);
 
         int bombs = PlayerPrefs.GetInt("bombs", Constants.defaultBombs);
         bombs -= 1;
