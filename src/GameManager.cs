@@ -810,9 +810,9 @@ public class GameManager : MonoBehaviour {
         int coins = PlayerPrefs.GetInt("zombieCoins", Constants.defaultCoins);
         if((coins - 10) >= 0 ) {
             coins -= 10;
-            int boms = PlayerPrefs.GetInt("bombs", Constants.defaultBombs);
-            boms += 3;
-            PlayerPrefs.SetInt("bombs", boms);
+            int bombs = PlayerPrefs.GetInt("bombs", Constants.defaultBombs);
+            bombs += 3;
+            PlayerPrefs.SetInt("bombs", bombs);
             PlayerPrefs.SetInt("zombieCoins", coins);
             PlayerPrefs.Save();
             SoundManager.instance.playSound("Sounds/buybooster");
