@@ -393,7 +393,7 @@ public class GameManager : MonoBehaviour {
     }
 
     public void increaseScore() {
-        score += 10 + (combo);
+        score += 10 + combo;
         scoreText.GetComponent<Text>().text = "" + score;
     }
 
@@ -718,7 +718,7 @@ public class GameManager : MonoBehaviour {
 
         wonBg.SetActive(true);
 
-        wonScore.text = "" + score + "";
+        wonScore.text = "" + score;
 
         star1.SetActive(false);
         star2.SetActive(false);
